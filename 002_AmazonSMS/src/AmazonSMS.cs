@@ -57,7 +57,7 @@ namespace AmazonSMS
             get
             {
                 return new List<PluginType>() {
-                    PluginType.SMS
+                    PluginType.SMSPlugin
                 };
             }
         }
@@ -116,6 +116,11 @@ namespace AmazonSMS
         }
 
         public object GetView()
+        {
+            return null;
+        }
+
+        public object GetView(dynamic paramIn)
         {
             return null;
         }
