@@ -88,9 +88,7 @@ namespace AmazonSMS
             try
             {
 
-                param = new ExpandoObject();
-                Configuration config = null;
-                config = ConfigurationManager.OpenExeConfiguration(this.GetType().Assembly.Location);
+                Configuration config = ConfigurationManager.OpenExeConfiguration(this.GetType().Assembly.Location);
                 param = new ExpandoObject();
                 param.awsAccessKey = GetAppSetting(config, "awsAccessKey");
                 param.awsSecretAccessKey = GetAppSetting(config, "awsSecretAccessKey");
