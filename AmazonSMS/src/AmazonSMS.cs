@@ -190,23 +190,23 @@ namespace AmazonSMS
         {
             try
             {
-                Dictionary<string, MessageAttributeValue> _dic = new Dictionary<string, MessageAttributeValue>();
-                MessageAttributeValue _val1 = new MessageAttributeValue();
-                _val1.DataType = "String";
-                _val1.StringValue = senderID;
+                Dictionary<string, MessageAttributeValue> messageAttributes = new Dictionary<string, MessageAttributeValue>();
+                MessageAttributeValue senderIdAttribute = new MessageAttributeValue();
+                senderIdAttribute.DataType = "String";
+                senderIdAttribute.StringValue = senderID;
 
-                MessageAttributeValue _val2 = new MessageAttributeValue();
-                _val2.DataType = "String";
-                _val2.StringValue = SMSType;
+                MessageAttributeValue smsTypeAttribute = new MessageAttributeValue();
+                smsTypeAttribute.DataType = "String";
+                smsTypeAttribute.StringValue = SMSType;
 
-                _dic.Add("AWS.SNS.SMS.SenderID", _val1);
-                _dic.Add("AWS.SNS.SMS.SMSType", _val2);
+                messageAttributes.Add("AWS.SNS.SMS.SenderID", senderIdAttribute);
+                messageAttributes.Add("AWS.SNS.SMS.SMSType", smsTypeAttribute);
 
                 AmazonSimpleNotificationServiceClient _client = new AmazonSimpleNotificationServiceClient(awsAccessKey, awsSecretAccessKey, RegionEndpoint.USWest2);
 
                 PublishRequest _request = new PublishRequest();
                 _request.Message = message;
-                _request.MessageAttributes = _dic;
+                _request.MessageAttributes = messageAttributes;
 
                 //To Phone Number ADD
                 _request.PhoneNumber = Phone;
