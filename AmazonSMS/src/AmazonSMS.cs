@@ -84,7 +84,6 @@ namespace AmazonSMS
         private Logger _logger = LogManager.GetCurrentClassLogger();
         public AmazonSMS()
         {
-            _logger = LogManager.GetCurrentClassLogger();
             try
             {
 
